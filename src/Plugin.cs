@@ -187,7 +187,7 @@ namespace Seamanship
 
             if (Harmony != null)
             {
-                Harmony.UnpatchSelf();
+                Harmony.UnpatchAll(Harmony.Id);
             }
         }
     }
