@@ -51,7 +51,7 @@ public sealed class Options
     public int Crew;
     public bool Deck;
     public float Skill;
-    public int Seed;
+    public int Seed = 1;
     public float Report = 10f;
     public bool Realtime;
 
