@@ -1,6 +1,5 @@
 // Stands in for Unity's object model (UnityEngine): Object with its "fake null", Instantiate and Destroy;
-// GameObject, Component, Behaviour and MonoBehaviour; HideFlags; the SerializeField and RequireComponent
-// attributes; and Debug's log.
+// GameObject, Component, Behaviour and MonoBehaviour; HideFlags; the RequireComponent attribute.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -16,9 +15,6 @@ namespace UnityEngine
         DontSaveInBuild = 16, DontUnloadUnusedAsset = 32, DontSave = 52, HideAndDontSave = 61
     }
 
-    [AttributeUsage(AttributeTargets.Field)]
-    public sealed class SerializeField : Attribute { }
-
     /// <summary>AddComponent adds the named component first (a RectTransform replaces the Transform).</summary>
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
     public sealed class RequireComponent : Attribute
@@ -26,13 +22,6 @@ namespace UnityEngine
         public Type m_Type0;
 
         public RequireComponent(Type type) { m_Type0 = type; }
-    }
-
-    public static class Debug
-    {
-        public static void Log(object message) => Console.WriteLine(message);
-        public static void LogWarning(object message) => Console.WriteLine("Warning: " + message);
-        public static void LogError(object message) => Console.Error.WriteLine("Error: " + message);
     }
 
     public class Object
@@ -55,9 +44,6 @@ namespace UnityEngine
         public override bool Equals(object other) => other is Object o ? this == o : other == null && m_destroyed;
         public override int GetHashCode() => m_id;
         public override string ToString() => name + " (" + GetType().FullName + ")";
-
-        /// <summary>There is only one scene, so nothing is unloaded anyway.</summary>
-        public static void DontDestroyOnLoad(Object target) { }
 
         /// <summary>
         /// A GameObject (or a component's GameObject) is cloned with its whole hierarchy: every object is
@@ -302,8 +288,6 @@ namespace UnityEngine
 
         public Component GetComponent(Type type) => m_components.FirstOrDefault(type.IsInstanceOfType);
 
-        public T[] GetComponents<T>() => m_components.OfType<T>().ToArray();
-
         /// <summary>This object first, then its children depth first; inactive objects only when asked.</summary>
         public T GetComponentInChildren<T>(bool includeInactive = false)
         {
@@ -355,12 +339,9 @@ namespace UnityEngine
         public GameObject gameObject => m_gameObject;
         public Transform transform => m_gameObject.transform;
         public override string name { get => m_gameObject.name; set => m_gameObject.name = value; }
-        public string tag { get => m_gameObject.tag; set => m_gameObject.tag = value; }
 
-        public bool CompareTag(string t) => m_gameObject.CompareTag(t);
         public T GetComponent<T>() => m_gameObject.GetComponent<T>();
         public Component GetComponent(Type type) => m_gameObject.GetComponent(type);
-        public T[] GetComponents<T>() => m_gameObject.GetComponents<T>();
         public T GetComponentInChildren<T>(bool includeInactive = false) => m_gameObject.GetComponentInChildren<T>(includeInactive);
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => m_gameObject.GetComponentsInChildren<T>(includeInactive);
         public T GetComponentInParent<T>(bool includeInactive = false) => m_gameObject.GetComponentInParent<T>(includeInactive);

@@ -86,8 +86,6 @@ namespace UnityEngine
 
     public class Renderer : Component
     {
-        private bool m_instanced;
-
         public bool enabled { get; set; } = true;
         public Material sharedMaterial { get; set; }
         public ShadowCastingMode shadowCastingMode { get; set; } = ShadowCastingMode.On;
@@ -95,17 +93,6 @@ namespace UnityEngine
         /// <summary>No culling here: visible while enabled and active.</summary>
         public bool isVisible => enabled && !m_destroyed && gameObject.activeInHierarchy;
 
-        /// <summary>The renderer's own copy of the shared material, made on first use.</summary>
-        public Material material
-        {
-            get
-            {
-                if (!m_instanced && sharedMaterial != null) sharedMaterial = new Material(sharedMaterial) { name = sharedMaterial.name + " (Instance)" };
-                m_instanced = true;
-                return sharedMaterial;
-            }
-            set => sharedMaterial = value;
-        }
     }
 
     public class MeshRenderer : Renderer { }
@@ -119,17 +106,7 @@ namespace UnityEngine
     {
         public Material(Shader shader) { this.shader = shader; }
 
-        public Material(Material source)
-        {
-            name = source.name;
-            shader = source.shader;
-            color = source.color;
-            mainTexture = source.mainTexture;
-        }
-
         public Shader shader { get; set; }
-        public Color color { get; set; } = Color.white;
-        public Texture mainTexture { get; set; }
     }
 
     /// <summary>Holds property ids and the global vectors set on them.</summary>
@@ -169,8 +146,6 @@ namespace UnityEngine
     {
         internal Color32[] m_pixels;
 
-        public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true) { }
-
         public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain)
         {
             m_width = width;
@@ -188,12 +163,6 @@ namespace UnityEngine
             if (!isReadable) throw new InvalidOperationException("Texture '" + name + "' is not readable.");
             if (colors.Length != m_width * m_height) throw new ArgumentException("SetPixels32: array size does not match the texture.");
             m_pixels = (Color32[])colors.Clone();
-        }
-
-        public Color32[] GetPixels32()
-        {
-            if (!isReadable) throw new InvalidOperationException("Texture '" + name + "' is not readable.");
-            return (Color32[])m_pixels.Clone();
         }
 
         public void Apply(bool updateMipmaps = true, bool makeNoLongerReadable = false)
@@ -232,20 +201,15 @@ namespace UnityEngine
     {
         public Texture2D texture { get; private set; }
         public Rect rect { get; private set; }
-        /// <summary>In pixels from the rect's corner.</summary>
-        public Vector2 pivot { get; private set; }
-        public float pixelsPerUnit { get; private set; }
         public Vector4 border { get; private set; }
 
-        /// <summary>pivot is normalised (0.5, 0.5 is the centre).</summary>
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => Create(texture, rect, pivot, 100f);
 
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit = 100f, uint extrude = 0,
             SpriteMeshType meshType = SpriteMeshType.Tight, Vector4 border = default)
             => new Sprite
             {
-                texture = texture, rect = rect, pivot = new Vector2(pivot.x * rect.width, pivot.y * rect.height),
-                pixelsPerUnit = pixelsPerUnit, border = border
+                texture = texture, rect = rect, border = border
             };
     }
 
@@ -260,7 +224,7 @@ namespace UnityEngine
             get
             {
                 if (s_main != null) return s_main;
-                return s_all.Find(c => c.isActiveAndEnabled && c.CompareTag("MainCamera"));
+                return s_all.Find(c => c.isActiveAndEnabled && c.gameObject.CompareTag("MainCamera"));
             }
             set => s_main = value;
         }
@@ -274,21 +238,13 @@ namespace UnityEngine
 
     public static class Screen
     {
-        public static int width { get; private set; } = 1920;
-        public static int height { get; private set; } = 1080;
-
-        public static void SetResolution(int width, int height, bool fullscreen)
-        {
-            Screen.width = width;
-            Screen.height = height;
-        }
+        public static int width => 1920;
+        public static int height => 1080;
     }
 
     public sealed class AudioSource : Behaviour
     {
         public float volume { get; set; } = 1f;
-        public float pitch { get; set; } = 1f;
-        public bool loop { get; set; }
         public bool isPlaying { get; private set; }
 
         public void Play() => isPlaying = true;
@@ -296,11 +252,5 @@ namespace UnityEngine
     }
 
     /// <summary>Weather particles; the game keeps what it gives them.</summary>
-    public sealed class ParticleSystem : Component
-    {
-        public bool isPlaying { get; private set; } = true;
-
-        public void Play() => isPlaying = true;
-        public void Stop() => isPlaying = false;
-    }
+    public sealed class ParticleSystem : Component { }
 }

@@ -8,7 +8,6 @@ namespace UnityEngine
     public sealed class Canvas : Behaviour
     {
         public RenderMode renderMode { get; set; }
-        public float scaleFactor { get; set; } = 1f;
 
         /// <summary>The topmost Canvas among this one and its parents.</summary>
         public Canvas rootCanvas
@@ -24,8 +23,6 @@ namespace UnityEngine
                 return root;
             }
         }
-
-        public bool isRootCanvas => rootCanvas == this;
     }
 }
 
