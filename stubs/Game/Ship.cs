@@ -43,7 +43,7 @@ public class Ship : MonoBehaviour
     public float m_stearForceOffset = -9f;
     public float m_dampingForward = 0.0008f;
     public float m_dampingSideway = 0.05f;
-    public float m_angularDamping = 0.04f;
+    public float m_angularDamping = 0.01f;
 
     /// <summary>Buoyancy at full immersion; gravity is held at 9.81 / m_force of it.</summary>
     public float m_force = 14f;
