@@ -122,18 +122,17 @@ public sealed class Voyage
 
     public static int Main(string[] args)
     {
-        Options options;
         try
         {
-            options = Options.Parse(args);
+            new Voyage(Options.Parse(args)).Run(r => Console.WriteLine(r));
+            return 0;
         }
         catch (ArgumentException e)
         {
+            // A wrong option, or a ship or weather the world does not have.
             Console.Error.WriteLine(e.Message + ". " + Options.Usage);
             return 2;
         }
-        new Voyage(options).Run(r => Console.WriteLine(r));
-        return 0;
     }
 
     /// <summary>Loads the plug-in once per process, as BepInEx does before the world exists.</summary>
