@@ -112,7 +112,8 @@ public sealed class Reading
 
 public sealed class Voyage
 {
-    private static Plugin s_plugin;
+    /// <summary>The plug-in as BepInEx loaded it.</summary>
+    public static Plugin Plugin { get; private set; }
 
     public readonly Options Options;
     public readonly Ship Ship;
@@ -138,9 +139,9 @@ public sealed class Voyage
     /// <summary>Loads the plug-in once per process, as BepInEx does before the world exists.</summary>
     public static void LoadPlugin()
     {
-        if (s_plugin == null)
+        if (Plugin == null)
         {
-            s_plugin = new GameObject("BepInEx_Manager").AddComponent<Plugin>();
+            Plugin = new GameObject("BepInEx_Manager").AddComponent<Plugin>();
         }
     }
 

@@ -20,10 +20,24 @@ namespace Seamanship.Tests
         /// <summary>A new world and ship, with the example's options, e.g. "--angle 45 --sail Half".</summary>
         public static Voyage NewVoyage(string args = "")
         {
-            Console.SetOut(new Tee());
-            Example.Voyage.LoadPlugin();
             s_log.Clear();
             return new Voyage(Options.Parse(args.Split(' ', StringSplitOptions.RemoveEmptyEntries)));
+        }
+
+        /// <summary>
+        /// Loads the plug-in before any test runs, from the defaults: a config file left by an earlier
+        /// run is removed.
+        /// </summary>
+        [System.Runtime.CompilerServices.ModuleInitializer]
+        internal static void Load()
+        {
+            Console.SetOut(new Tee());
+            string file = Path.Combine(BepInEx.Paths.ConfigPath, Plugin.Guid + ".cfg");
+            if (File.Exists(file))
+            {
+                File.Delete(file);
+            }
+            Example.Voyage.LoadPlugin();
         }
 
         /// <summary>Game seconds of the voyage at the example's 50 Hz step.</summary>
@@ -39,12 +53,21 @@ namespace Seamanship.Tests
         /// <summary>Everything printed since the voyage began.</summary>
         public static string Log => s_log.ToString();
 
-        /// <summary>Sets a setting until disposed, then puts its old value back.</summary>
+        /// <summary>
+        /// Sets a setting until disposed, then puts its old value back. The file is saved at once each
+        /// time, so a reload (the watcher's notice may come late: game time runs far ahead of the
+        /// wall clock here) reads what is set.
+        /// </summary>
         public static IDisposable Set<T>(ConfigEntry<T> entry, T value)
         {
             T old = entry.Value;
             entry.Value = value;
-            return new Restore(() => entry.Value = old);
+            entry.ConfigFile.Save();
+            return new Restore(() =>
+            {
+                entry.Value = old;
+                entry.ConfigFile.Save();
+            });
         }
 
         private sealed class Restore : IDisposable

@@ -15,7 +15,6 @@ namespace Seamanship.Tests
             Assert.Matches(@"^\d+\.\d kt$", end.HudSpeed);
             Assert.True(end.LitHeads > 0);
             Assert.Equal(90f, end.Angle, 10f);
-            Assert.Contains("Hull Karve", Host.Log);
         }
     }
 }

@@ -149,7 +149,9 @@ namespace Seamanship.Wind
 
             // Floored at 0.1 s so the clamp range and the span given to FadeAnchor stay positive.
             double span = Math.Max(0.1, env.m_windTransitionDuration);
-            if (!s_fading)
+            // The game resets its timer to 0 when it begins a change, so a change that follows
+            // the last one without an idle step between them is anchored too.
+            if (!s_fading || env.m_windTransitionTimer == 0f)
             {
                 // Anchor a new fade; if a change lands while one is still running, SwellPacing
                 // carries on from where that fade had reached.
