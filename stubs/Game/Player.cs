@@ -87,7 +87,6 @@ public class Player : MonoBehaviour
 
     public float GetSkillFactor(Skills.SkillType skill) => m_skills.GetSkillFactor(skill);
 
-    public Skills GetSkills() => m_skills;
 }
 
 /// <summary>A player's skill levels, and the skills the game knows.</summary>
