@@ -24,6 +24,16 @@ namespace Seamanship.Tests
             {
                 Assert.Equal(1f, ShipTests.Steady("--angle 50,-50@60").Sail(120).Read().Skill);
                 Assert.Equal(0f, ShipTests.Steady("--angle 50").Sail(120).Read().Skill);
+                // Only riding out a gust (one each 20 s) pays: under full sail, loaded and undamaged.
+                using (Host.Set(ModConfig.XpTack, 0f))
+                using (Host.Set(ModConfig.XpRideOut, 2f))
+                using (Host.Set(ModConfig.GustChance, "1,1,1,1,1"))
+                {
+                    Assert.True(ShipTests.Steady("--angle 70").Sail(60).Read().Skill >= 1f);
+                    Voyage reefed = ShipTests.Steady("--angle 70 --sail Half");
+                    EnvMan.instance.m_debugWindIntensity = 1f; // a gale loads her even under half sail
+                    Assert.Equal(0f, reefed.Sail(60).Read().Skill);
+                }
             }
             // Skill raises the upwind floor and narrows the no-go zone (40° to 34°).
             Voyage voyage = ShipTests.Steady("--angle 37").Sail(2);
@@ -94,7 +104,7 @@ namespace Seamanship.Tests
         [Fact]
         public void RibbonStreamsDownwindAsSheTurnsAndHidesWhenOff()
         {
-            Voyage voyage = Host.NewVoyage("--angle 60,150@20");
+            Voyage voyage = ShipTests.Steady("--angle 60,150@20");
             var readings = ShipTests.Trace(voyage, 60).Where((_, i) => i % 4 == 3).ToList();
             Assert.True(readings.Max(r => r.Angle) - readings.Min(r => r.Angle) > 80f);
             Assert.All(readings, r => Assert.InRange(Angles.Delta(r.RibbonBearing - r.WindToward), -15f, 15f));

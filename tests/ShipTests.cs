@@ -119,6 +119,7 @@ namespace Seamanship.Tests
             Player me = Player.m_localPlayer;
             Assert.Equal(0, me.m_zanim.GetInt("crafting"));
             voyage.Sail(2);
+            Assert.Equal(0.5f, voyage.Ship.m_stearForce); // the keel takes it each step, and it is put back after
             Assert.Equal(1, me.m_nview.GetZDO().GetInt("Seamanship_Paddling".GetStableHashCode()));
             Assert.Equal(3, me.m_zanim.GetInt("crafting"));
 

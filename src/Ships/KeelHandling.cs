@@ -25,7 +25,7 @@ namespace Seamanship.Ships
             if (!state.KeelStep) return;
 
             // The steering factors are kept before zeroing, because the mod's own steering is
-            // built from them.
+            // built from them. ShipPatches.AfterPhysics puts all three back after the step.
             state.KeelSteer = ship.m_stearForce;
             state.KeelSteerVel = ship.m_stearVelForceFactor;
             ship.m_stearForce = 0f;

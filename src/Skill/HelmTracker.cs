@@ -113,7 +113,7 @@ namespace Seamanship.Skill
         private static void UpdateRideOut(Ship ship, bool earning)
         {
             bool squalling = Wind.WindSystem.Local.Gust.Active || Wind.WindSystem.ShiftEventActive;
-            bool reefed = ship.GetSpeedSetting() == Ship.Speed.Full;
+            bool fullSail = ship.GetSpeedSetting() == Ship.Speed.Full;
             // A change in the damage count means the hull was hurt during the squall.
             int damage = ShipState.ReadDamageCount(ship);
 
@@ -122,13 +122,13 @@ namespace Seamanship.Skill
                 if (!s_riding)
                 {
                     s_riding = true;
-                    // A squall counts only if it starts with that setting and while earning. Any
+                    // A squall counts only if it starts under full sail and while earning. Any
                     // later change of setting or new damage voids it.
-                    s_rideValid = reefed && earning;
+                    s_rideValid = fullSail && earning;
                     s_rideLoaded = false;
                     s_rideDamage = damage;
                 }
-                else if (!reefed || damage != s_rideDamage)
+                else if (!fullSail || damage != s_rideDamage)
                     s_rideValid = false;
 
                 // The hull has to take real load, stress above 0.05 at some moment, for riding out
