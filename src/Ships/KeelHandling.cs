@@ -55,33 +55,33 @@ namespace Seamanship.Ships
             HullParams p = ModConfig.HullParams();
             Vector3 fwd = t.forward, right = t.right;
             float surge = Vector3.Dot(rb.linearVelocity, fwd);
-            float delta = ship.m_rudderValue;
+            float rudder = ship.m_rudderValue;
             Ship.Speed gear = ship.m_speed;
             bool paddling = gear == Ship.Speed.Slow || gear == Ship.Speed.Back;
             bool backing = gear == Ship.Speed.Back;
 
             // The paddle force setting; the speeds follow its square root.
-            float puff = Mathf.Sqrt(Mathf.Max(0.01f, ModConfig.HandlingPaddleForce.Value));
+            float paddleScale = Mathf.Sqrt(Mathf.Max(0.01f, ModConfig.HandlingPaddleForce.Value));
 
-            float soloSpeed = Hull.SoloSpeed(state.Length, state.Raft, p) * puff;
+            float soloSpeed = Hull.SoloSpeed(state.Length, state.Raft, p) * paddleScale;
 
             float paddledSpeed = 0f;
             if (paddling)
             {
                 state.Crew = Rowing.Crew(ship, state);
                 // Astern, the target speed turns negative and is scaled by AsternShare.
-                paddledSpeed = Hull.PaddleSpeed(state.Length, state.Raft, state.Crew, p) * puff
+                paddledSpeed = Hull.PaddleSpeed(state.Length, state.Raft, state.Crew, p) * paddleScale
                                * (backing ? -p.AsternShare : 1f);
             }
 
             // Vanilla's steering force, only while paddling and scaled by rudder authority.
-            float skgYaw = paddling
+            float paddleYaw = paddling
                 ? state.KeelSteer * (backing ? -1f : 1f) * Hull.SteerAuthority(surge, paddledSpeed, soloSpeed, p)
                 : 0f;
 
             // The rudder's sign is reversed here. The second term grows with forward speed and
             // applies under sail as well.
-            float yaw = (skgYaw + surge * state.KeelSteerVel) * -delta;
+            float yaw = (paddleYaw + surge * state.KeelSteerVel) * -rudder;
 
             if (yaw != 0f)
             {
@@ -100,7 +100,7 @@ namespace Seamanship.Ships
                 // Water drag on forward speed, charged against the paddle thrust.
                 float drag = surge * surge * ship.m_dampingForward * depth / dt;
                 float thrust = Hull.PaddleAccel(surge, paddledSpeed, Hull.PowerSeconds(state.Length, p), drag, p)
-                               * Hull.ThrustShare(delta, p);
+                               * Hull.ThrustShare(rudder, p);
                 // VelocityChange ignores mass, so the thrust is applied as an acceleration.
                 if (thrust != 0f) rb.AddForce(fwd * (thrust * dt), ForceMode.VelocityChange);
             }
@@ -170,8 +170,8 @@ namespace Seamanship.Ships
                 "Hull {0}: {1:0.0} m, {2:0} kg, inertia {3}, {4} paddling hands, {5:0.0} kt single-handed, {6:0.0} kt full crew.",
                 prefab, state.Length, rb.mass, rb.inertiaTensor,
                 Hull.Seats(state.Length, p),
-                Hull.PaddleSpeed(state.Length, state.Raft, 1, p) * 1.9438f,
-                Hull.PaddleSpeed(state.Length, state.Raft, 99, p) * 1.9438f));
+                Hull.PaddleSpeed(state.Length, state.Raft, 1, p) * Hull.KnotsPerMetrePerSecond,
+                Hull.PaddleSpeed(state.Length, state.Raft, 99, p) * Hull.KnotsPerMetrePerSecond));
         }
 
         private static float DepthFactor(Ship ship, ShipState state, Vector3 com)

@@ -321,10 +321,10 @@ namespace Seamanship.Ships
 
             Transform hull = ship.transform;
             Vector3 windDir = EnvMan.instance.GetWindDir();
-            Vector3 ship_right = hull.right;
+            Vector3 right = hull.right;
             // The wind's component across the hull. Its sign picks the side, and it is zero
             // head-on or dead astern.
-            float crossing = Vector3.Dot(windDir, ship_right);
+            float crossing = Vector3.Dot(windDir, right);
 
             // Gustier wind pushes harder, within bounds.
             float gust = Mathf.Clamp(state.Wind.WGust / 0.35f, 0.25f, 1.7f);
@@ -338,15 +338,14 @@ namespace Seamanship.Ships
 
             // Mass times dt makes the impulse a frame-rate independent acceleration, the same for
             // any hull mass.
-            Vector3 perpendicular = ship_right * (crossing * gust * body.mass * dt);
+            Vector3 perpendicular = right * (crossing * gust * body.mass * dt);
             Vector3 leeward = perpendicular * (
                 ModConfig.WindageLeeway.Value * ship.m_backwardForce);
             if (KeelHandling.Active)
             {
                 // While the keel handles her, the push acts at its centre of effort.
-                Vector3 centreOfMass = body.worldCenterOfMass;
                 body.AddForceAtPosition(leeward,
-                    KeelHandling.CentreOfEffort(ship, state, centreOfMass), ForceMode.Impulse);
+                    KeelHandling.CentreOfEffort(ship, state, body.worldCenterOfMass), ForceMode.Impulse);
             }
             else
             {

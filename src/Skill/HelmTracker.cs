@@ -65,17 +65,17 @@ namespace Seamanship.Skill
             float speed = ship.GetSpeed();
             // A tack needs only the grace period to have ended. Steady experience also needs the
             // sail set and the minimum speed.
-            bool earning2 = earning && sailSet && speed >= ModConfig.XpMinSpeed.Value;
+            bool earningUnderSail = earning && sailSet && speed >= ModConfig.XpMinSpeed.Value;
             float awa = Wind.WindSystem.SignedWindAngle(ship.transform);
             float angle = Mathf.Abs(awa);
-            Seamanship.Core.WindLevel level = Wind.WindSystem.Local.Level;
+            WindLevel level = Wind.WindSystem.Local.Level;
 
             if (s_tack.Update(Time.time, awa, speed, ModConfig.XpMinSpeed.Value, sailSet) && earning)
             {
                 s_pendingXp += ModConfig.XpTack.Value;
             }
 
-            if (earning2)
+            if (earningUnderSail)
             {
                 // Steady experience by wind strength.
                 float[] perSecond = ModConfig.XpPerSecondByLevel();
@@ -84,13 +84,13 @@ namespace Seamanship.Skill
                 s_pendingXp += perSecond[(int)level - 1] * dt;
 
                 // Extra for sailing close-hauled, just outside the no-go angle.
-                float noGo = Ships.ShipPatches.NoGoAngle(SeamanshipSkill.LocalFactor());
+                float noGo = ShipPatches.NoGoAngle(SeamanshipSkill.LocalFactor());
                 // A band 15 degrees wide, so a no-go angle of 45 pays between 45 and 60 degrees.
                 if (angle >= noGo && angle <= noGo + CloseHauledBand)
                     s_pendingXp += ModConfig.XpCloseHauledPerSecond.Value * dt;
             }
 
-            UpdateRideOut(ship, earning2);
+            UpdateRideOut(ship, earningUnderSail);
 
             // Flush once a second rather than raising the skill every frame.
             s_flushTimer -= dt;
@@ -164,7 +164,7 @@ namespace Seamanship.Skill
             // The timer and owner are recorded even while we own the hull, so a later change of
             // owner triggers one send at once.
             if (nview.IsOwner()) return;
-            nview.InvokeRPC("Seamanship_HelmSkill", SeamanshipSkill.LocalFactor());
+            nview.InvokeRPC(ShipState.HelmSkillRpc, SeamanshipSkill.LocalFactor());
         }
 
         private static readonly TackDetector s_tack = new TackDetector();
