@@ -55,7 +55,7 @@ internal static class ShipHudOverlay
     private static RectTransform coursePivot;
     private static Image courseShaft;
     private static RectTransform speedPlate;
-    private static TMP_Text speed_txt;
+    private static TMP_Text speedText;
     private static Image trend;
     private static RectTransform windPlate;
     private static TMP_Text windName;
@@ -85,8 +85,8 @@ internal static class ShipHudOverlay
     private static readonly Color faster = new Color(0.45f, 0.9f, 0.4f);
     private static readonly Color slower = new Color(1f, 0.36f, 0.36f);
     private static readonly Color boatStressed = new Color(1f, 0.22f, 0.18f);
-    private static readonly Color text = new Color(0.96f, 0.92f, 0.82f);
-    private static readonly Color plate = new Color(0.07f, 0.09f, 0.13f, 0.78f);
+    private static readonly Color textColor = new Color(0.96f, 0.92f, 0.82f);
+    private static readonly Color plateColor = new Color(0.07f, 0.09f, 0.13f, 0.78f);
     private static readonly Color32 arrowFill = new Color32(255, 255, 255, 255);
     private static readonly Color32 arrowEdge = new Color32(38, 66, 104, 255);
     private static readonly Image[] courseHeads = new Image[MaxHeads];
@@ -175,16 +175,16 @@ internal static class ShipHudOverlay
             shownCrew = crew;
             // Invariant culture always prints a decimal point. The crew count is added only for
             // two or more rowers.
-            speed_txt.text = (knots / 10f).ToString("0.0", CultureInfo.InvariantCulture)
+            speedText.text = (knots / 10f).ToString("0.0", CultureInfo.InvariantCulture)
                 + " kt" + (crew > 1 ? " x" + crew : "");
 
             // The plate fits text and trend arrow, and the pair is centred on it.
-            var w = speed_txt.preferredWidth;
+            var w = speedText.preferredWidth;
             // Example: with text width 40, the group is 51 wide. The text centre goes to -5.5 and
             // the trend arrow to 21.5, a gap of 3 between them.
             var groupW = showTrend ? w + TrendGap + TrendSize : w;
             speedPlate.sizeDelta = new Vector2(groupW + PlatePadding * 2f, PlateHeight);
-            speed_txt.rectTransform.anchoredPosition = new Vector2((w - groupW) * 0.5f, 0f);
+            speedText.rectTransform.anchoredPosition = new Vector2((w - groupW) * 0.5f, 0f);
             trend.rectTransform.anchoredPosition = new Vector2((groupW - TrendSize) * 0.5f, 0f);
         }
 
@@ -298,9 +298,9 @@ internal static class ShipHudOverlay
 
     private static void UpdateWindShift(bool blink)
     {
-        var d = WindSystem.CurrentStepDeg;
+        var step = WindSystem.CurrentStepDeg;
         // Shifts under 3° show no chevron.
-        var standing = Mathf.Abs(d) >= 3f;
+        var standing = Mathf.Abs(step) >= 3f;
         var eventActive = WindSystem.ShiftEventActive;
 
         // Steady outside a shift event, flashing during one.
@@ -312,7 +312,7 @@ internal static class ShipHudOverlay
         var outward = boardIconLocal.normalized;
         // The outward direction turned 90° clockwise, flipped for negative shifts. For example,
         // outward (0,1) with a positive shift gives (1,0).
-        var tangent = new Vector2(outward.y, -outward.x) * (d > 0f ? 1f : -1f);
+        var tangent = new Vector2(outward.y, -outward.x) * (step > 0f ? 1f : -1f);
         var rt = shift.rectTransform;
         // Measured in boardedRoot's local space, the same space as boardIconLocal.
         rt.anchoredPosition = boardIconLocal + tangent * 30f;
@@ -322,7 +322,7 @@ internal static class ShipHudOverlay
             Mathf.Atan2(tangent.y, tangent.x) * Mathf.Rad2Deg - 90f);
 
         // Red while a shift event is on.
-        shift.color = eventActive ? levelColors[4] : text;
+        shift.color = eventActive ? levelColors[4] : textColor;
     }
 
     /// <summary>
@@ -361,7 +361,7 @@ internal static class ShipHudOverlay
         // destroyed Unity object compares equal to null.
         if (shipHudRoot != null
             && shipHudRoot == hud.m_shipWindIndicatorRoot
-            && speed_txt != null) return true;
+            && speedText != null) return true;
 
         var root = hud.m_shipWindIndicatorRoot;
         var boardedRoot = hud.m_shipWindIconRoot;
@@ -382,8 +382,8 @@ internal static class ShipHudOverlay
 
         // Valheim's own boat icon, a child of the root named "Ship". Its stock
         // colour is kept to return to.
-        var legacy = root.Find("Ship");
-        boatIcon = legacy != null ? legacy.GetComponent<Image>() : null;
+        var stockIcon = root.Find("Ship");
+        boatIcon = stockIcon != null ? stockIcon.GetComponent<Image>() : null;
         if (boatIcon != null) boatColor = boatIcon.color;
         else Plugin.Log.LogWarning("Ship HUD: boat icon not found, hull stress will not tint it.");
 
@@ -409,8 +409,8 @@ internal static class ShipHudOverlay
         shift = NewImage("Seamanship_WindShift", boardedRoot, new Vector2(11f, 11f), triangleSprite);
 
         speedPlate = NewPlate("Seamanship_Speed", root);
-        speed_txt = NewText("Value", speedPlate, template, 15f);
-        speed_txt.color = text;
+        speedText = NewText("Value", speedPlate, template, 15f);
+        speedText.color = textColor;
         trend = NewImage("Trend", speedPlate, new Vector2(TrendSize, TrendSize), triangleSprite);
 
         windPlate = NewPlate("Seamanship_WindSpeed", root);
@@ -441,7 +441,7 @@ internal static class ShipHudOverlay
         var image = NewImage(name, parent, new Vector2(40f, PlateHeight), pillSprite);
         // Sliced with an 11 px border, the round ends keep their shape at any width.
         image.type = Image.Type.Sliced;
-        image.color = plate;
+        image.color = plateColor;
         return image.rectTransform;
     }
 

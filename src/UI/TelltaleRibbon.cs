@@ -303,12 +303,12 @@ namespace Seamanship.UI
                 // The half-width tapers from 0.0375 at the root to 65% of that, 0.0244, at the
                 // tip.
                 float radius = 0.0375f * (1f - 0.35f * i / stations);
-                Vector3 lift3 = normal * lift;
+                Vector3 liftOffset = normal * lift;
 
-                Vector3 a = m_centre[i] - binormal * radius + lift3;
-                Vector3 b = m_centre[i] + binormal * radius + lift3;
-                Vector3 c = m_centre[i] - binormal * radius - lift3;
-                Vector3 d = m_centre[i] + binormal * radius - lift3;
+                Vector3 a = m_centre[i] - binormal * radius + liftOffset;
+                Vector3 b = m_centre[i] + binormal * radius + liftOffset;
+                Vector3 c = m_centre[i] - binormal * radius - liftOffset;
+                Vector3 d = m_centre[i] + binormal * radius - liftOffset;
 
                 Vector4 withGrain = new Vector4(tangent.x, tangent.y, tangent.z, 1f);
                 int o = i * 2;
