@@ -29,11 +29,11 @@ namespace Seamanship.Wind
                 m_exposure = WorldGenerator.instance != null ? ModConfig.Exposure(WorldGenerator.instance.GetBiome(position)) : 1f;
             }
 
-            var state = WindSystem.Weather;
-            W = WindLevels.EffectiveWind(WindSystem.BaseIntensity, m_exposure, state);
+            var weather = WindSystem.Weather;
+            W = WindLevels.EffectiveWind(WindSystem.BaseIntensity, m_exposure, weather);
             // The previous level is passed in, so hysteresis keeps it from flickering at a
             // boundary.
-            Level = WindLevels.Resolve(W, Level, state, ModConfig.LevelHysteresis.Value);
+            Level = WindLevels.Resolve(W, Level, weather, ModConfig.LevelHysteresis.Value);
             Gust = ModConfig.GustsEnabled.Value ? Gusts.Evaluate(WindSystem.Now, WindSystem.Seed, Level, WindSystem.GustParams) : new GustState();
             // Capped at 1, like the sailing wind in Apply.
             WGust = Mathf.Min(1f, W + Gust.Strength);

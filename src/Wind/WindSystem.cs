@@ -14,7 +14,7 @@ namespace Seamanship.Wind
         /// </summary>
         private const float MaxSwingDegPerSec = 45f;
 
-        private static Core.WindDirectionModel s_model;
+        private static WindDirectionModel s_model;
         private static int s_modelSeed;
         private static int s_modelRevision = -1;
         /// <summary>
@@ -345,7 +345,7 @@ namespace Seamanship.Wind
                 return;
             }
 
-            s_model = new Core.WindDirectionModel(Seed, ModConfig.ShiftParams(), GlobalLevelAtPeriod);
+            s_model = new WindDirectionModel(Seed, ModConfig.ShiftParams(), GlobalLevelAtPeriod);
             GustParams = ModConfig.GustParams();
             s_modelSeed = Seed;
             s_modelRevision = ModConfig.Revision;
@@ -419,8 +419,8 @@ namespace Seamanship.Wind
                 s_frontStart = Now;
                 s_weatherChangedAt = Now;
                 // The turn takes as long as an event transition at the current level; a storm takes the longest.
-                int width = Weather == WeatherClass.Storm ? 4 : Math.Max((int)Local.Level - 1, 0);
-                s_frontDuration = Mathf.Max(1, s_model.Params.EventTransitionSec[Mathf.Clamp(width, 0, 4)]);
+                int levelIndex = Weather == WeatherClass.Storm ? 4 : Math.Max((int)Local.Level - 1, 0);
+                s_frontDuration = Mathf.Max(1, s_model.Params.EventTransitionSec[Mathf.Clamp(levelIndex, 0, 4)]);
                 FrontArriving = true;
             }
 
