@@ -169,7 +169,8 @@ namespace Seamanship
             XpMinSpeed = Synced(config, "6 - Seamanship skill", "XP min speed", 1.0f, "Boat speed below which no experience is earned.");
             // Clamped to 0 to 10. At 0 no Seamanship experience is earned from any source.
             XpMultiplier = Synced(config, "6 - Seamanship skill", "XP multiplier", 1.0f,
-                "Scales every source of Seamanship experience. 2 levels twice as fast.", 0f, 10f); XpGraceSeconds = Synced(config, "6 - Seamanship skill", "XP grace seconds", 10f,
+                "Scales every source of Seamanship experience. 2 levels twice as fast.", 0f, 10f);
+            XpGraceSeconds = Synced(config, "6 - Seamanship skill", "XP grace seconds", 10f,
                 "No experience this soon after taking the helm or teleporting.");
 
             // 7 Windage
