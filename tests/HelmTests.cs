@@ -10,7 +10,7 @@ using Xunit;
 
 namespace Seamanship.Tests
 {
-    /// <summary>Jobs 18-21: the Seamanship skill and the helm's instruments.</summary>
+    /// <summary>The Seamanship skill and the helm's instruments.</summary>
     public class HelmTests
     {
         [Fact]

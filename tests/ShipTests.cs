@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Seamanship.Tests
 {
-    /// <summary>Jobs 8-17 (handling, sail, windage, overpressing), then Hull's and UpwindCurve's rules.</summary>
+    /// <summary>Handling, sail, windage and overpressing, then Hull's and UpwindCurve's rules.</summary>
     public class ShipTests
     {
         /// <summary>

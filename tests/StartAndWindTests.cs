@@ -15,7 +15,7 @@ using Xunit;
 
 namespace Seamanship.Tests
 {
-    /// <summary>Jobs 1, 2, 22 and 23 (start, config reload, diagnostics, master switch), and ModConfig's rules.</summary>
+    /// <summary>Start, config reload, diagnostics and the master switch, and ModConfig's rules.</summary>
     public class StartAndWindTests
     {
         private static readonly string s_configPath = Path.Combine(BepInEx.Paths.ConfigPath, Plugin.Guid + ".cfg");

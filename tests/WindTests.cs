@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Seamanship.Tests
 {
-    /// <summary>Jobs 3 to 7: wind shifts, fronts, levels, gusts and the swell's retimed fade.</summary>
+    /// <summary>Wind shifts, fronts, levels, gusts and the swell's retimed fade.</summary>
     public class WindTests
     {
         /// <summary>Where the wind blows toward, in degrees (0 = +Z), as EnvMan gives it.</summary>
